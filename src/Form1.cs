@@ -66,10 +66,8 @@ namespace MailConv
                     i = sPath2.IndexOf(@"\");
                 }
                 string w = sPath2;
-                // The folder part is everything before the first occurrence of the file name in
-                // the full path. If the name also appears earlier in a folder name, the cut comes
-                // too soon.
-                i = sPath1.IndexOf(w);
+                // The folder part is everything before the file name at the end of the full path.
+                i = sPath1.LastIndexOf(w);
                 string p = sPath1.Substring(0, i);
                 sPath2 = w;
                 // Cutting at each dot down to the first one drops every extension, so "a.b.txt"
@@ -109,27 +107,41 @@ namespace MailConv
                         sLen += tmp.Length;
                         sb.Append(tmp);
                     }
-                    // An odd digit count writes no file at all, yet the title still shows the
-                    // finished state and label1 still shows the target path.
+                    // An odd digit count writes no file at all and shows the failed state.
                     if (sLen % 2 == 0)
                     {
                         int sLen2 = sLen / 2;
                         byte[] buff = new byte[sLen2];
                         string s = sb.ToString();
-                        for (int j = 0; j < sLen2; j++)
+                        try
                         {
-                            string s2 = s.Substring(j * 2, 2);
-                            // Each pair of hex digits becomes one byte, so "4D5A" gives the two
-                            // bytes 0x4D and 0x5A. A non-hex character throws a FormatException
-                            // that nothing here catches.
-                            buff[j] = Convert.ToByte(s2, 16);
+                            for (int j = 0; j < sLen2; j++)
+                            {
+                                string s2 = s.Substring(j * 2, 2);
+                                // Each pair of hex digits becomes one byte, so "4D5A" gives the two
+                                // bytes 0x4D and 0x5A. A non-hex character throws a FormatException,
+                                // which shows the failed state before any file is written.
+                                buff[j] = Convert.ToByte(s2, 16);
+                            }
+                            // File.Create truncates an existing file, which is why the overwrite
+                            // question has to come first.
+                            using (var stream = new BinaryWriter(File.Create(b)))
+                            {
+                                stream.Write(buff);
+                            }
                         }
-                        // File.Create truncates an existing file, which is why the overwrite
-                        // question has to come first.
-                        using (var stream = new BinaryWriter(File.Create(b)))
+                        catch (Exception ex)
                         {
-                            stream.Write(buff);
+                            this.Text = "変換失敗";
+                            MessageBox.Show(ex.Message, "エラー", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                            return;
                         }
+                    }
+                    else
+                    {
+                        this.Text = "変換失敗";
+                        MessageBox.Show("16進数の桁数が奇数です", "エラー", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        return;
                     }
                     //e.g. file1.txt -> file1.exe
                     this.Text = "変換終了";
@@ -172,7 +184,7 @@ namespace MailConv
                     i = sPath2.IndexOf(@"\");
                 }
                 string w = sPath2;
-                i = sPath1.IndexOf(w);
+                i = sPath1.LastIndexOf(w);
                 string p = sPath1.Substring(0, i);
                 sPath2 = w;
                 i = sPath2.IndexOf(".");
@@ -231,13 +243,15 @@ namespace MailConv
                             this.Text = "変換終了";
                             try
                             {
-                                // A write failure is swallowed, so label1 keeps its earlier text
-                                // and the title still says finished.
+                                // A write failure shows the failed state and its reason, and
+                                // label1 keeps its earlier text.
                                 File.WriteAllText(b, sb.ToString());
                                 label1.Text = "Save File Name: " + b;
                             }
-                            catch
+                            catch (Exception ex)
                             {
+                                this.Text = "変換失敗";
+                                MessageBox.Show(ex.Message, "エラー", MessageBoxButtons.OK, MessageBoxIcon.Error);
                             }
                             sb.Clear();
                         }

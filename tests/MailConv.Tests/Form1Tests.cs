@@ -112,16 +112,36 @@ namespace MailConv.Tests
             Assert.Equal(new byte[] { 0x4D, 0x5A, 0x00, 0xFF, 0x10, 0xAB }, File.ReadAllBytes(Path.Combine(dir, "data.exe")));
         }
 
-        [Fact]
-        public void TxtToExeWritesNoFileForAnOddDigitCount()
+        [Theory]
+        [InlineData("4D5\r\n")]
+        [InlineData("4D5G\r\n")]
+        public void TxtToExeWritesNoFileAndShowsAFailureForAnOddCountOrANonHexDigit(string text)
         {
-            string txt = Write("data.txt", "4D5\r\n");
+            string txt = Write("data.txt", text);
             using (var form = new Form1())
             {
                 form.Show();
-                Press(form, "bTtoE", txt);
+                Press(form, "bTtoE", txt, "OK");
+                Assert.Equal("変換失敗", form.Text);
+                Assert.Equal("", form.Controls["label1"].Text);
             }
             Assert.False(File.Exists(Path.Combine(dir, "data.exe")));
+        }
+
+        [Theory]
+        [InlineData("bEtoT", "in.txt")]
+        [InlineData("bTtoE", "in.exe")]
+        public void AFailedWriteShowsAFailure(string button, string output)
+        {
+            string input = Write("in.hex", "4D5A");
+            string target = Write(output, "old");
+            using (var form = new Form1())
+            using (File.Open(target, FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                form.Show();
+                Press(form, button, input, "OK", "OK");
+                Assert.Equal("変換失敗", form.Text);
+            }
         }
 
         [Theory]

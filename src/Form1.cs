@@ -260,7 +260,7 @@ namespace MailConv
             }
         }
 
-        #region mySampleCode07
+        #region Windows Form Designer generated code
         protected override void Dispose(bool disposing)
         {
             if (disposing && (components != null))

@@ -42,7 +42,6 @@ namespace MailConv
             od.Title = @" txt → exe変換　ファイルを選択してください";
             // ダイアログボックスを閉じる前に現在のディレクトリを復元するようにする
             od.RestoreDirectory = true;
-            od.RestoreDirectory = true;
 
             // ダイアログを表示する
             if (od.ShowDialog() == DialogResult.OK)
@@ -100,10 +99,9 @@ namespace MailConv
                     // Line breaks are dropped, so the hex digits of all lines join into one
                     // string; a line of any length is accepted, not only 32 bytes.
                     string[] sLineS = sLine.Split(dels, StringSplitOptions.RemoveEmptyEntries);
-                    int sLen = 0, cou = 0;
+                    int sLen = 0;
                     foreach (string tmp in sLineS)
                     {
-                        cou++;
                         sLen += tmp.Length;
                         sb.Append(tmp);
                     }
@@ -153,7 +151,7 @@ namespace MailConv
         private void bEtoT_Click(object sender, EventArgs e)
         {
             String sPath2 = "";
-            String sPath1, sPath3;
+            String sPath1;
             OpenFileDialog od = new OpenFileDialog();
             // [ファイルの種類] ボックスに表示される選択肢を設定する
             od.Filter = "All files (*.*)|*.*";
@@ -162,7 +160,6 @@ namespace MailConv
             // タイトルを設定する
             od.Title = @" exe → txt変換　ファイルを選択してください";
             // ダイアログボックスを閉じる前に現在のディレクトリを復元するようにする
-            od.RestoreDirectory = true;
             od.RestoreDirectory = true;
 
             // ダイアログを表示する
@@ -218,10 +215,8 @@ namespace MailConv
                             int iReadSize;
                             const int BufferSize = 2048;
                             byte[] buffer = new byte[BufferSize];
-                            int Allsize = 0;
                             int cou = 0;
                             iReadSize = stream.Read(buffer, 0, BufferSize);
-                            Allsize += iReadSize;
                             while (iReadSize > 0)
                             {
                                 for (int n = 0; n < iReadSize; n++)
@@ -237,7 +232,6 @@ namespace MailConv
                                     if (cou % 32 == 0) sb.Append(Environment.NewLine);
                                 }
                                 iReadSize = stream.Read(buffer, 0, BufferSize);
-                                Allsize += iReadSize;
                             }
                             stream.Dispose();
                             this.Text = "変換終了";

@@ -64,11 +64,11 @@ namespace MailConv
                     sPath2 = sPath2.Substring(i + 1);
                     i = sPath2.IndexOf(@"\");
                 }
-                string w = sPath2;
+                string sFileName = sPath2;
                 // The folder part is everything before the file name at the end of the full path.
-                i = sPath1.LastIndexOf(w);
-                string p = sPath1.Substring(0, i);
-                sPath2 = w;
+                i = sPath1.LastIndexOf(sFileName);
+                string sFolder = sPath1.Substring(0, i);
+                sPath2 = sFileName;
                 // Cutting at each dot down to the first one drops every extension, so "a.b.txt"
                 // gives "a" and the output is "a.exe" in the same folder.
                 i = sPath2.IndexOf(".");
@@ -77,11 +77,11 @@ namespace MailConv
                     sPath2 = sPath2.Substring(0, i);
                     i = sPath2.IndexOf(".");
                 }
-                string b = p + sPath2 + ".exe";
+                string sOutPath = sFolder + sPath2 + ".exe";
                 bool bFlg = true;
                 // Overwriting needs an explicit OK, and Cancel is the default button, so pressing
                 // Enter keeps the existing file.
-                if (System.IO.File.Exists(b))
+                if (System.IO.File.Exists(sOutPath))
                 {
                     bFlg = false;
                     if (MessageBox.Show("同じファイルがあります" + Environment.NewLine + Environment.NewLine + "上書きしますか？",
@@ -123,7 +123,7 @@ namespace MailConv
                             }
                             // File.Create truncates an existing file, which is why the overwrite
                             // question has to come first.
-                            using (var stream = new BinaryWriter(File.Create(b)))
+                            using (var stream = new BinaryWriter(File.Create(sOutPath)))
                             {
                                 stream.Write(buff);
                             }
@@ -143,7 +143,7 @@ namespace MailConv
                     }
                     //e.g. file1.txt -> file1.exe
                     this.Text = "変換終了";
-                    label1.Text = b;
+                    label1.Text = sOutPath;
                 }
             }
         }
@@ -180,10 +180,10 @@ namespace MailConv
                     sPath2 = sPath2.Substring(i + 1);
                     i = sPath2.IndexOf(@"\");
                 }
-                string w = sPath2;
-                i = sPath1.LastIndexOf(w);
-                string p = sPath1.Substring(0, i);
-                sPath2 = w;
+                string sFileName = sPath2;
+                i = sPath1.LastIndexOf(sFileName);
+                string sFolder = sPath1.Substring(0, i);
+                sPath2 = sFileName;
                 i = sPath2.IndexOf(".");
                 while (i > 0)
                 {
@@ -193,9 +193,9 @@ namespace MailConv
                 // The output goes next to the input with the extension swapped, so "tool.exe"
                 // becomes "tool.txt". An input that is already "x.txt" is read and then written
                 // over by its own hex text.
-                string b = p + sPath2 + ".txt";
+                string sOutPath = sFolder + sPath2 + ".txt";
                 bool bFlg = true;
-                if (System.IO.File.Exists(b))
+                if (System.IO.File.Exists(sOutPath))
                 {
                     bFlg = false;
                     DialogResult res = MessageBox.Show("同じファイルがあります" + Environment.NewLine + Environment.NewLine + "上書きしますか？", "注意", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2);
@@ -239,8 +239,8 @@ namespace MailConv
                             {
                                 // A write failure shows the failed state and its reason, and
                                 // label1 keeps its earlier text.
-                                File.WriteAllText(b, sb.ToString());
-                                label1.Text = "Save File Name: " + b;
+                                File.WriteAllText(sOutPath, sb.ToString());
+                                label1.Text = "Save File Name: " + sOutPath;
                             }
                             catch (Exception ex)
                             {
